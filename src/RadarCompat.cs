@@ -8,7 +8,7 @@ namespace WolfStars
     // shorter runs and all other text stay as Radar wrote them.
     internal static class RadarCompat
     {
-        internal const string RadarGuid = "ExampleAuthor.ValheimRadar";
+        internal const string RadarGuid = "HampusToft.ValheimRadar";
         private const char Star = '★';
 
         internal static void TryPatch(Harmony harmony)
