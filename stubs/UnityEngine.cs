@@ -63,7 +63,7 @@ namespace UnityEngine
                 foreach (object item in list) copy.Add(Copy(item, map));
                 return copy;
             }
-            if (value == null || !value.GetType().IsDefined(typeof(SerializableAttribute), false) || value.GetType().IsPrimitive || value is string || value is Enum)
+            if (value == null || value is string || value.GetType().IsValueType || !value.GetType().IsDefined(typeof(SerializableAttribute), false))
                 return value;
             object clone = memberwiseClone.Invoke(value, null);
             foreach (FieldInfo f in value.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
@@ -194,8 +194,6 @@ namespace UnityEngine
             float dx = a.x - b.x, dy = a.y - b.y, dz = a.z - b.z;
             return (float)Math.Sqrt(dx * dx + dy * dy + dz * dz);
         }
-
-        public override string ToString() { return string.Format("({0}, {1}, {2})", x, y, z); }
     }
 
     public struct Color
@@ -218,8 +216,6 @@ namespace UnityEngine
             else if (max == c.g) h = ((c.b - c.r) / d + 2f) / 6f;
             else h = ((c.r - c.g) / d + 4f) / 6f;
         }
-
-        public override string ToString() { return string.Format("RGBA({0:0.###}, {1:0.###}, {2:0.###}, {3:0.###})", r, g, b, a); }
     }
 
     public static class Mathf
