@@ -150,11 +150,12 @@ namespace BepInEx.Configuration
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription)
         {
-            if (entries.TryGetValue(section + "\n" + key, out ConfigEntryBase bound)) return (ConfigEntry<T>)bound;
+            string id = section + "\n" + key;
+            if (entries.TryGetValue(id, out ConfigEntryBase bound)) return (ConfigEntry<T>)bound;
             var entry = new ConfigEntry<T> { Section = section, Key = key, DefaultValue = defaultValue, Value = defaultValue };
-            if (saved.TryGetValue(section + "\n" + key, out string text))
+            if (saved.TryGetValue(id, out string text))
                 entry.Value = (T)TypeDescriptor.GetConverter(typeof(T)).ConvertFromInvariantString(text);
-            entries[section + "\n" + key] = entry;
+            entries[id] = entry;
             return entry;
         }
     }
