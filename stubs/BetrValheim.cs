@@ -52,9 +52,7 @@ namespace BetrValheim.Drawers
         // Stores the stack the user holds out.
         public bool UseItem(Humanoid user, ItemDrop.ItemData item)
         {
-            int stored = Deposit(item.m_dropPrefab.name, item.m_stack);
-            if (stored > 0) user.GetInventory().RemoveItem(item, stored);
-            return stored > 0;
+            return StoreFrom(user.GetInventory(), item) > 0;
         }
 
         public int DepositFrom(Inventory inventory, string prefabName)
@@ -63,9 +61,7 @@ namespace BetrValheim.Drawers
             foreach (ItemDrop.ItemData stack in new List<ItemDrop.ItemData>(inventory.GetAllItems()))
             {
                 if (stack.m_equipped || stack.m_dropPrefab == null || stack.m_dropPrefab.name != prefabName) continue;
-                int stored = Deposit(prefabName, stack.m_stack);
-                inventory.RemoveItem(stack, stored);
-                total += stored;
+                total += StoreFrom(inventory, stack);
             }
             return total;
         }
@@ -77,6 +73,14 @@ namespace BetrValheim.Drawers
             data.m_stack = Take(amount);
             if (data.m_stack > 0) receiver.GetInventory().AddItem(data);
             return data.m_stack;
+        }
+
+        // Stores what it can of an inventory's stack and takes that out of the inventory.
+        internal int StoreFrom(Inventory inventory, ItemDrop.ItemData stack)
+        {
+            int stored = Deposit(stack.m_dropPrefab.name, stack.m_stack);
+            inventory.RemoveItem(stack, stored);
+            return stored;
         }
 
         internal int Take(int amount)
@@ -103,9 +107,7 @@ namespace BetrValheim.Storage
             foreach (Drawer drawer in Drawers)
             {
                 if (drawer.ItemName != item.m_dropPrefab.name || drawer.FreeSpace <= 0) continue;
-                int done = drawer.Deposit(item.m_dropPrefab.name, item.m_stack);
-                source.RemoveItem(item, done);
-                stored += done;
+                stored += drawer.StoreFrom(source, item);
                 if (item.m_stack <= 0) break;
             }
             return stored;
