@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using BepInEx.Logging;
 using HarmonyLib;
 using UnityEngine;
-using Bepinex = BepInEx.Bootstrap.Chainloader;
 
 namespace WolfStars
 {

@@ -1,5 +1,5 @@
 using System.Text;
-using Bepinex = BepInEx.Bootstrap.Chainloader;
+using BepInEx.Bootstrap;
 using HarmonyLib;
 
 namespace WolfStars
@@ -13,7 +13,7 @@ namespace WolfStars
 
         internal static void TryPatch(Harmony harmony)
         {
-            if (!Bepinex.PluginInfos.ContainsKey(RadarGuid)) return;
+            if (!Chainloader.PluginInfos.ContainsKey(RadarGuid)) return;
             var apply = AccessTools.Method("ValheimRadar.PinManager:ApplyPinName");
             if (apply == null)
             {
