@@ -36,7 +36,7 @@ namespace WolfStars
         internal static ConfigEntry<int> radarFrom;
         private static readonly Dictionary<string, ConfigEntry<bool>> toggles = new Dictionary<string, ConfigEntry<bool>>();
 
-        private class SizeEntries
+        private class CreatureEntries
         {
             public ConfigEntry<bool> grow;
             public ConfigEntry<float> perStar, max;
@@ -45,7 +45,7 @@ namespace WolfStars
             public ConfigEntry<float> furHue, furSaturation;
         }
 
-        private static readonly Dictionary<string, SizeEntries> sizes = new Dictionary<string, SizeEntries>(StringComparer.OrdinalIgnoreCase);
+        private static readonly Dictionary<string, CreatureEntries> creatureEntries = new Dictionary<string, CreatureEntries>(StringComparer.OrdinalIgnoreCase);
 
         private static int DefaultDropStars(string name)
             { return name == "Hen" || name == "Lox" || name == "Bjorn" ? 1 : 3; }
@@ -60,16 +60,15 @@ namespace WolfStars
                 ConfigEntry<bool> tog = Config.Bind("Creatures", c, true, "Apply WolfStars looks and drop cap to " + c + ".");
                 tog.SettingChanged += delegate { ParseCreatures(); };
                 toggles[c] = tog;
-                string n = c;
-                SizeEntries sz = sizes[n] = new SizeEntries();
-                sz.grow = Config.Bind(n, "GrowWithStars", true, "true = " + c + " gets bigger with every star above 2; false = it stays at the game's 2-star size (colours and the drop cap still apply).");
-                sz.perStar = Config.Bind(n, "ScalePerStar", 0.05f, "Extra size per star above 2 for " + c + " (0.05 = +5%), added to its 2-star size.");
-                sz.max = Config.Bind(n, "MaxScale", 1.5f, "Largest size for " + c + ", as a multiple of a 0-star " + c + ".");
-                sz.dropStars = Config.Bind(n, "MaxDropStars", DefaultDropStars(c), new ConfigDescription("A " + c + " with more stars than this drops like one with exactly this many (3 stars = 8x the 0-star drops, 2 = 4x, 0 = like a 0-star).", new AcceptableValueRange<int>(0, 30)));
-                sz.maxStars = Config.Bind(n, "MaxStars", 19, new ConfigDescription("Highest star count a " + c + " can get when [Breeding] LimitStars is on (19 = level 20). Only lowers levels - raising the limit is the breeding mod's job.", new AcceptableValueRange<int>(0, 100)));
-                sz.tintStyle = Config.Bind(n, "TintStyle", DefaultStyle(c), new ConfigDescription("How " + c + "'s star colour is shown: Glow = a faint glow in the [Looks] Tints colour (needs fur that can glow - wolf, boar); Fur = the fur itself is shifted towards that colour (for fur that can't glow - the bear).", new AcceptableValueList<string>("Glow", "Fur")));
-                sz.furHue = Config.Bind(n, "FurHue", 0.07f, new ConfigDescription("TintStyle Fur only: " + c + "'s own fur hue (0-1; 0.07 = brown). Used to work out how far to turn the hue to reach each band's colour.", new AcceptableValueRange<float>(0f, 1f)));
-                sz.furSaturation = Config.Bind(n, "FurSaturation", 0.4f, new ConfigDescription("TintStyle Fur only: extra colour strength for " + c + "'s tinted fur (0 = only the hue turns, 1 = very vivid).", new AcceptableValueRange<float>(-1f, 1f)));
+                CreatureEntries entries = creatureEntries[c] = new CreatureEntries();
+                entries.grow = Config.Bind(c, "GrowWithStars", true, "true = " + c + " gets bigger with every star above 2; false = it stays at the game's 2-star size (colours and the drop cap still apply).");
+                entries.perStar = Config.Bind(c, "ScalePerStar", 0.05f, "Extra size per star above 2 for " + c + " (0.05 = +5%), added to its 2-star size.");
+                entries.max = Config.Bind(c, "MaxScale", 1.5f, "Largest size for " + c + ", as a multiple of a 0-star " + c + ".");
+                entries.dropStars = Config.Bind(c, "MaxDropStars", DefaultDropStars(c), new ConfigDescription("A " + c + " with more stars than this drops like one with exactly this many (3 stars = 8x the 0-star drops, 2 = 4x, 0 = like a 0-star).", new AcceptableValueRange<int>(0, 30)));
+                entries.maxStars = Config.Bind(c, "MaxStars", 19, new ConfigDescription("Highest star count a " + c + " can get when [Breeding] LimitStars is on (19 = level 20). Only lowers levels - raising the limit is the breeding mod's job.", new AcceptableValueRange<int>(0, 100)));
+                entries.tintStyle = Config.Bind(c, "TintStyle", DefaultStyle(c), new ConfigDescription("How " + c + "'s star colour is shown: Glow = a faint glow in the [Looks] Tints colour (needs fur that can glow - wolf, boar); Fur = the fur itself is shifted towards that colour (for fur that can't glow - the bear).", new AcceptableValueList<string>("Glow", "Fur")));
+                entries.furHue = Config.Bind(c, "FurHue", 0.07f, new ConfigDescription("TintStyle Fur only: " + c + "'s own fur hue (0-1; 0.07 = brown). Used to work out how far to turn the hue to reach each band's colour.", new AcceptableValueRange<float>(0f, 1f)));
+                entries.furSaturation = Config.Bind(c, "FurSaturation", 0.4f, new ConfigDescription("TintStyle Fur only: extra colour strength for " + c + "'s tinted fur (0 = only the hue turns, 1 = very vivid).", new AcceptableValueRange<float>(-1f, 1f)));
             }
             extraCreatures = Config.Bind("Creatures", "ExtraCreatures", "", "More prefab names to include (comma separated), e.g. creatures from other mods.");
             maxDropStars = Config.Bind("Drops", "MaxDropStars", 3, new ConfigDescription("Creatures with more stars than this drop like one with exactly this many (3 stars = 8x the 0-star drops). Vanilla doubles drops with every star. Used for ExtraCreatures - the listed creatures have their own MaxDropStars in their [<name>] section.", new AcceptableValueRange<int>(0, 30)));
@@ -172,14 +171,14 @@ namespace WolfStars
 
         internal static int MaxStarsFor(string prefab)
         {
-            SizeEntries e;
-            return sizes.TryGetValue(BaseName(prefab) ?? prefab, out e) ? e.maxStars.Value : 100;
+            CreatureEntries e;
+            return creatureEntries.TryGetValue(BaseName(prefab) ?? prefab, out e) ? e.maxStars.Value : 100;
         }
 
         internal static int DropStarsFor(string prefab)
         {
-            SizeEntries e;
-            return sizes.TryGetValue(DropName(prefab) ?? prefab, out e) ? e.dropStars.Value : maxDropStars.Value;
+            CreatureEntries e;
+            return creatureEntries.TryGetValue(DropName(prefab) ?? prefab, out e) ? e.dropStars.Value : maxDropStars.Value;
         }
 
         // With BabiesLikeAdults on, a known baby of a listed creature maps to its adult.
@@ -200,8 +199,8 @@ namespace WolfStars
         // Creatures without their own section (ExtraCreatures entries) use the [Looks] values.
         internal static void SizeFor(string prefab, out bool grow, out float perStar, out float max)
         {
-            SizeEntries e;
-            if (sizes.TryGetValue(BaseName(prefab) ?? prefab, out e)) { grow = e.grow.Value; perStar = e.perStar.Value; max = e.max.Value; return; }
+            CreatureEntries e;
+            if (creatureEntries.TryGetValue(BaseName(prefab) ?? prefab, out e)) { grow = e.grow.Value; perStar = e.perStar.Value; max = e.max.Value; return; }
             grow = true; perStar = scalePerStar.Value; max = maxScale.Value;
         }
 
@@ -210,8 +209,8 @@ namespace WolfStars
         internal static bool FurTint(string prefab, Color band, out float hue, out float saturation)
         {
             hue = saturation = 0f;
-            SizeEntries e;
-            if (!sizes.TryGetValue(BaseName(prefab) ?? prefab, out e) || e.tintStyle.Value != "Fur") return false;
+            CreatureEntries e;
+            if (!creatureEntries.TryGetValue(BaseName(prefab) ?? prefab, out e) || e.tintStyle.Value != "Fur") return false;
             float h, s, v; Color.RGBToHSV(band, out h, out s, out v);
             hue = h - e.furHue.Value; if (hue > 0.5f) hue -= 1f; if (hue < -0.5f) hue += 1f; // nearest direction
             saturation = e.furSaturation.Value;
