@@ -87,13 +87,13 @@ internal static class LooksPatch
         var source = baseList[baseList.Count - 1];
         Plugin.SizeFor(prefab, out bool canScale, out float sizeStep, out float maxScale);
 
-        int firstExtra = baseList.Count + 1; // first level beyond vanilla's last look
+        int lastVanillaLevel = baseList.Count + 1; // the level of vanilla's last look
 
         // fill the uncovered level range
         while (setups.Count < level - 1)
         {
             int thisLevel = setups.Count + 2;
-            int n = thisLevel - firstExtra; // 0 for the level right after vanilla's last look, 1 after that...
+            int n = thisLevel - lastVanillaLevel; // 1 for the level right after vanilla's last look, 2 after that...
 
             var add = new LevelEffects.LevelSetup
             {
@@ -106,15 +106,15 @@ internal static class LooksPatch
                 m_enableObject = source.m_enableObject
             };
 
-            int starIndex = thisLevel - 1; // 0 = first star
-            if (Plugin.TintFor(starIndex, out Color tint) && Plugin.FurTint(prefab, tint, out float furHue, out float furSat))
+            int stars = thisLevel - 1;
+            if (Plugin.TintFor(stars, out Color tint) && Plugin.FurTint(prefab, tint, out float furHue, out float furSat))
             {
                 add.m_hue = furHue;
                 add.m_saturation = furSat;
                 add.m_value = 0f;
                 add.m_setEmissiveColor = false;
             }
-            else if (Plugin.TintFor(starIndex, out Color starColor))
+            else if (Plugin.TintFor(stars, out Color starColor))
             {
                 if (Plugin.naturalFur.Value)
                 {
