@@ -9,7 +9,7 @@ namespace WolfStars;
 [HarmonyPatch]
 internal static class EggQualityPatch
 {
-    private static System.Collections.Generic.IEnumerable<MethodBase> TargetMethods()
+    private static IEnumerable<MethodBase> TargetMethods()
     {
         yield return AccessTools.Method(typeof(ObjectDB), "Awake");       // world/default DB load
         yield return AccessTools.Method(typeof(ObjectDB), "CopyOtherDB"); // real DB -> in-game copy
@@ -70,7 +70,7 @@ internal static class ZeroEggs
     [HarmonyPatch]
     private static class InventoryLoadPatch
     {
-        private static System.Collections.Generic.IEnumerable<MethodBase> TargetMethods()
+        private static IEnumerable<MethodBase> TargetMethods()
         {
             yield return AccessTools.Method(typeof(Inventory), "Load", new[] { typeof(ZPackage) });
             yield return AccessTools.Method(typeof(Inventory), "Load", new[] { typeof(ZPackage), typeof(bool) });
